@@ -1,0 +1,50 @@
+using UnityEngine;
+
+/// <summary>
+/// Базовая атака — подход к ATTACK-точке + короткий hit. Используется
+/// агентами без собственного behaviour (например, кот до CatAttackBehaviour).
+/// </summary>
+public class DefaultAttackBehaviour : EnemyAttackBehaviour
+{
+    public override bool NeedsApproachBeforeAttack => true;
+
+    private float _lastHitTime = -999f;
+
+    protected override bool TickAttack(Transform target)
+    {
+        if (target == null) return true;
+
+        Vector3 approachPoint = GetAttackApproachPoint(target);
+        Vector3 toApproach = approachPoint - transform.position;
+        toApproach.y = 0f;
+
+        if (toApproach.magnitude > 0.15f)
+        {
+            Vector3 dir = toApproach.normalized;
+            Rb.linearVelocity = new Vector3(dir.x * Data.moveSpeed, Rb.linearVelocity.y, dir.z * Data.moveSpeed);
+            RotateTowards(dir);
+            return false;
+        }
+
+        Rb.linearVelocity = new Vector3(0f, Rb.linearVelocity.y, 0f);
+
+        Vector3 toTarget = (target.position - transform.position).normalized;
+        toTarget.y = 0f;
+        if (toTarget.sqrMagnitude > 0.0001f)
+        {
+            RotateTowards(toTarget);
+        }
+
+        if (Time.time - _lastHitTime < Data.attackCooldown) return false;
+
+        _lastHitTime = Time.time;
+        DealDamage(target, Data.attackDamage);
+        return true;
+    }
+
+    public override void OnInterrupt()
+    {
+        base.OnInterrupt();
+        if (!Rb.isKinematic) Rb.linearVelocity = new Vector3(0f, Rb.linearVelocity.y, 0f);
+    }
+}

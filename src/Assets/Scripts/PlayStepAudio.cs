@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class PlayStepAudio : MonoBehaviour
+{
+    public void PlaySound()
+    {
+        AudioManager.Play(SoundType.FOOTSTEP);
+    }
+}

@@ -1,0 +1,26 @@
+using System;
+using UnityEngine;
+
+/// <summary>
+/// Набор волн: кого спавнить и сколько.
+/// </summary>
+[System.Serializable]
+public class WaveConfig
+{
+    public Wave[] waves;
+}
+
+[System.Serializable]
+public class Wave
+{
+    public int waveNumber;
+    public WaveEnemy[] enemies;
+    public float spawnInterval = 1f;
+}
+
+[System.Serializable]
+public class WaveEnemy
+{
+    public EnemyData data;   // Тип врага
+    public int count = 1;    // Сколько врагов этого типа
+}
