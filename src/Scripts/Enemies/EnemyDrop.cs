@@ -1,4 +1,3 @@
-using ArachnirAssets.Scripts.Modules;
 using UnityEngine;
 
 /// <summary>

@@ -1,6 +1,4 @@
 using System;
-using ArachnirAssets.Scripts.Modules;
-using HighlightPlus;
 using UnityEngine;
 using UnityEngine.Audio;
 using UnityEngine.SceneManagement;

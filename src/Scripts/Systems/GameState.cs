@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using ArachnirAssets.Scripts.Modules;
 
 // ─────────────────────────────────────────────────────────────────────────────
 // (Game state object)

@@ -86,6 +86,11 @@ public class EnemyAI : MonoBehaviour
         spriteRenderer = GetComponentInChildren<SpriteRenderer>();
     }
 
+    private void OnEnable()
+    {
+        if (data != null) attackBehaviour.Initialize(this, rb, data);
+    }
+
     private void Start()
     {
         spawnPoint = transform.position;
