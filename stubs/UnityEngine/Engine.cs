@@ -115,7 +115,8 @@ namespace UnityEngine
             if (m == null || mb.m_Destroyed) return;
             try
             {
-                m.Invoke(mb, m.GetParameters().Length == 0 ? null : new[] { arg });
+                object result = m.Invoke(mb, m.GetParameters().Length == 0 ? null : new[] { arg });
+                if (result is IEnumerator routine) StartCoroutine(mb, routine);
             }
             catch (TargetInvocationException e)
             {
