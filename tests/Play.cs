@@ -26,6 +26,7 @@ public static class Play
     public static void Do(params string[] commands)
     {
         foreach (string c in commands) Assert.True(Program.Execute(c), c);
+        Assert.DoesNotContain("Exception:", Log.ToString());
     }
 
     public static PlayerBody Body => Object.FindFirstObjectByType<PlayerBody>();
