@@ -378,7 +378,7 @@ namespace UnityEngine
             if (index < 0) { Debug.LogError($"Scene '{name}' couldn't be loaded because it has not been added to the build settings"); return; }
             foreach (GameObject go in SceneObjects().ToArray())
                 if (go.transform.parent == null && !go.m_DontDestroyOnLoad) DestroyNow(go);
-            s_ActiveScene = new Scene(name, index);
+            s_ActiveScene = new Scene(name);
             s_Loading++;
             try { s_Scenes[index].build(); }
             finally { s_Loading--; }

@@ -40,7 +40,6 @@ namespace UnityEngine.InputSystem
 
         public static Keyboard current { get; internal set; } = new Keyboard();
 
-        public KeyControl this[Key key] => m_Keys[key];
         public KeyControl escapeKey => m_Keys[Key.Escape];
         public KeyControl fKey => m_Keys[Key.F];
 
@@ -59,8 +58,6 @@ namespace UnityEngine.InputSystem
     {
         public struct CallbackContext
         {
-            public InputAction action { get; internal set; }
-            public TValue ReadValue<TValue>() where TValue : struct => action.ReadValue<TValue>();
         }
 
         public struct CompositeSyntax
@@ -79,14 +76,8 @@ namespace UnityEngine.InputSystem
 
         public InputAction(string name = null, InputActionType type = InputActionType.Value, string binding = null)
         {
-            this.name = name;
-            this.type = type;
             if (binding != null) m_Bindings.Add(binding);
         }
-
-        public string name { get; }
-        public InputActionType type { get; }
-        public bool enabled { get; private set; }
 
         public event Action<CallbackContext> started;
         public event Action<CallbackContext> performed;
@@ -97,13 +88,11 @@ namespace UnityEngine.InputSystem
 
         public void Enable()
         {
-            enabled = true;
             if (!InputSystem.s_Enabled.Contains(this)) InputSystem.s_Enabled.Add(this);
         }
 
         public void Disable()
         {
-            enabled = false;
             InputSystem.s_Enabled.Remove(this);
         }
 
@@ -134,7 +123,7 @@ namespace UnityEngine.InputSystem
         internal void OnControlChanged(ButtonControl control, bool pressed)
         {
             if (!m_Bindings.Contains(control.path) && !m_Parts.Exists(p => p.path == control.path)) return;
-            var ctx = new CallbackContext { action = this };
+            var ctx = new CallbackContext();
             if (pressed)
             {
                 started?.Invoke(ctx);
@@ -148,9 +137,7 @@ namespace UnityEngine.InputSystem
     {
         private readonly List<InputAction> m_Actions = new List<InputAction>();
 
-        public InputActionMap(string name) { this.name = name; }
-
-        public string name { get; }
+        public InputActionMap(string name) { }
 
         public InputAction AddAction(string name, InputActionType type = InputActionType.Value, string binding = null)
         {

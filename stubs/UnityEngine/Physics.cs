@@ -30,7 +30,6 @@ namespace UnityEngine
         public CollisionDetectionMode collisionDetectionMode { get; set; }
         public float linearDamping { get; set; }
         public float angularDamping { get; set; }
-        public float mass { get; set; } = 1f;
 
         public Vector3 position { get => transform.position; set => transform.position = value; }
 
@@ -39,9 +38,7 @@ namespace UnityEngine
         public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
         {
             if (isKinematic) return;
-            float dt = mode == ForceMode.Force || mode == ForceMode.Acceleration ? Time.fixedDeltaTime : 1f;
-            float m = mode == ForceMode.Force || mode == ForceMode.Impulse ? mass : 1f;
-            linearVelocity += force * (dt / m);
+            linearVelocity += mode == ForceMode.Impulse || mode == ForceMode.VelocityChange ? force : force * Time.fixedDeltaTime;
         }
 
         internal void Step(float dt)

@@ -37,10 +37,9 @@ namespace UnityEngine
     public class Sprite : Object
     {
         public Rect rect { get; private set; }
-        public Texture2D texture { get; private set; }
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f)
-            => new Sprite { texture = texture, rect = rect, name = texture != null ? texture.name : "" };
+            => new Sprite { rect = rect, name = texture != null ? texture.name : "" };
     }
 
     public class Shader : Object
@@ -64,7 +63,6 @@ namespace UnityEngine
         public Shader shader { get; }
         public void SetVector(string name, Vector2 value) => m_Vectors[name] = value;
         public void SetFloat(string name, float value) => m_Floats[name] = value;
-        public float GetFloat(string name) => m_Floats.TryGetValue(name, out float v) ? v : 0f;
     }
 
     public class MaterialPropertyBlock
@@ -181,11 +179,7 @@ namespace UnityEngine
         public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
     }
 
-    public struct AnimatorStateInfo
-    {
-        internal string m_Name;
-        public bool IsName(string name) => m_Name == name;
-    }
+    public struct AnimatorStateInfo { }
 
     /// <summary>
     /// Keeps parameters and the state played; runs no state machine. A trigger or Play that names one of the
@@ -203,7 +197,6 @@ namespace UnityEngine
         public void SetBool(string name, bool value) => m_Bools[name] = value;
         public bool GetBool(string name) => m_Bools.TryGetValue(name, out bool v) && v;
         public void SetFloat(string name, float value) => m_Floats[name] = value;
-        public float GetFloat(string name) => m_Floats.TryGetValue(name, out float v) ? v : 0f;
         public void ResetTrigger(string name) => m_Bools[name] = false;
 
         public void SetTrigger(string name)
@@ -216,15 +209,14 @@ namespace UnityEngine
         {
             var states = runtimeAnimatorController?.m_States;
             if (states != null && states.TryGetValue(m_State, out var old))
-                foreach (StateMachineBehaviour b in old.behaviours) b.OnStateExit(this, new AnimatorStateInfo { m_Name = m_State }, layer);
+                foreach (StateMachineBehaviour b in old.behaviours) b.OnStateExit(this, new AnimatorStateInfo(), layer);
             m_State = stateName;
             if (states == null || !states.TryGetValue(stateName, out var entered)) return;
-            foreach (StateMachineBehaviour b in entered.behaviours) b.OnStateEnter(this, new AnimatorStateInfo { m_Name = stateName }, layer);
+            foreach (StateMachineBehaviour b in entered.behaviours) b.OnStateEnter(this, new AnimatorStateInfo(), layer);
             if (entered.clip != null)
                 foreach (AnimationEvent e in entered.clip.m_Events) gameObject.SendMessage(e.functionName);
         }
 
-        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => new AnimatorStateInfo { m_Name = m_State };
     }
 
     // ─── audio ───

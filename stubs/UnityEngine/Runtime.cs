@@ -17,7 +17,7 @@ namespace UnityEngine
 
         public static float time => (float)s_Time;
         public static float deltaTime => s_Delta;
-        public static float fixedDeltaTime { get; set; } = 0.02f;
+        public static float fixedDeltaTime => 0.02f;
         public static int frameCount { get; internal set; }
         public static float timeScale { get; set; } = 1f;
     }

@@ -18,7 +18,6 @@ namespace UnityEngine.Events
         private List<UnityAction> m_Listeners = new List<UnityAction>();
 
         public void AddListener(UnityAction call) => m_Listeners.Add(call);
-        public void RemoveListener(UnityAction call) => m_Listeners.Remove(call);
         public void Invoke() { foreach (UnityAction a in m_Listeners.ToArray()) a(); }
 
         internal override UnityEventBase Copy()
@@ -111,8 +110,6 @@ namespace UnityEngine.UI
 
         private float m_Value;
 
-        public float minValue { get; set; }
-        public float maxValue { get; set; } = 1f;
         public SliderEvent onValueChanged { get; private set; } = new SliderEvent();
 
         public float value
@@ -120,7 +117,7 @@ namespace UnityEngine.UI
             get => m_Value;
             set
             {
-                float v = Mathf.Clamp(value, minValue, maxValue);
+                float v = Mathf.Clamp01(value);
                 if (v == m_Value) return;
                 m_Value = v;
                 onValueChanged.Invoke(v);
