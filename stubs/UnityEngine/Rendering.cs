@@ -78,7 +78,6 @@ namespace UnityEngine
     {
         private readonly MaterialPropertyBlock m_Block = new MaterialPropertyBlock();
 
-        public bool enabled { get; set; } = true;
         public int sortingOrder { get; set; }
 
         public void SetPropertyBlock(MaterialPropertyBlock properties)
