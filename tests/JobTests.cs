@@ -274,12 +274,19 @@ public class JobTests
     }
 
     [Fact]
-    public void Camera_FollowsThePlayerAndKeepsInsideTheLockedZone()
+    public void Camera_FollowsThePlayerShakesOnHitsAndKeepsInsideTheLockedZone()
     {
         Play.Launch();
         Transform cam = Camera.main.transform;
         Play.Do("hold d 1", "wait 2");
-        Assert.InRange(cam.position.x, 5.5f, 6.5f);
+        float settled = cam.position.x;
+        Assert.InRange(settled, 5.5f, 6.5f);
+
+        Play.Enemy("RoboDog", 40f).GetComponent<Health>().TakeDamage(1f, Vector3.right, DamageType.ARM);
+        Play.Do("wait 0.02");
+        Assert.True(Mathf.Abs(cam.position.x - settled) > 0.05f);
+        Play.Do("wait 0.3");
+        Assert.InRange(cam.position.x, settled - 0.02f, settled + 0.02f);
 
         Play.Do("hold d 1.6", "wait 1");
         float halfWidth = 5f * 1920f / 1080f;
