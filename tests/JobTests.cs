@@ -102,13 +102,16 @@ public class JobTests
     }
 
     [Fact]
-    public void Drops_ADyingEnemyDropsAPickupOfItsModule()
+    public void Drops_ADyingEnemyDropsAPickupOfItsModuleByItsChance()
     {
         Play.Launch();
-        EnemyAI enemy = Play.Enemy("Octopus", 8f);
-        UnityPlayer.Set(enemy.GetComponent<EnemyDrop>(), "armDropChance", 1f);
+        EnemyAI never = Play.Enemy("Octopus", 8f), always = Play.Enemy("Octopus", 9f);
+        UnityPlayer.Set(never.GetComponent<EnemyDrop>(), "armDropChance", 0f);
+        UnityPlayer.Set(always.GetComponent<EnemyDrop>(), "armDropChance", 1f);
         Play.Do("wait 0.1");
-        enemy.GetComponent<Health>().TakeDamage(1000f, Vector3.right, DamageType.ARM);
+        never.GetComponent<Health>().TakeDamage(1000f, Vector3.right, DamageType.ARM);
+        Assert.Single(Object.FindObjectsByType<ModulePickup>(FindObjectsSortMode.None));
+        always.GetComponent<Health>().TakeDamage(1000f, Vector3.right, DamageType.ARM);
         ModulePickup dropped = Object.FindObjectsByType<ModulePickup>(FindObjectsSortMode.None).Single(p => p.name == "OctopusArmPickup(Clone)");
         Assert.Same(Play.Module("OctopusArm").icon, dropped.GetComponent<SpriteRenderer>().sprite);
     }

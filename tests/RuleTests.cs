@@ -183,17 +183,6 @@ public class EnemyRuleTests
         Play.Do("wait 0.1");
         Assert.Equal(1, spawner.AliveCount);
     }
-
-    [Fact]
-    public void Drop_WithChanceZeroDropsNothing()
-    {
-        Play.Launch();
-        EnemyAI enemy = Play.Enemy("Octopus", 8f);
-        UnityPlayer.Set(enemy.GetComponent<EnemyDrop>(), "armDropChance", 0f);
-        Play.Do("wait 0.1");
-        enemy.GetComponent<Health>().TakeDamage(1000f, Vector3.right, DamageType.ARM);
-        Assert.Single(Object.FindObjectsByType<ModulePickup>(FindObjectsSortMode.None));
-    }
 }
 
 public class BodyRuleTests

@@ -1,6 +1,6 @@
 // Stand-in for Unity's Input System package (not the package itself): keyboard and mouse controls and
 // input actions with bindings. The host presses and releases controls; the changes take effect at the
-// start of the next frame, when enabled actions bound to them raise started / performed / canceled.
+// start of the next frame, when enabled actions bound to them raise started and performed.
 using System;
 using System.Collections.Generic;
 
@@ -15,7 +15,7 @@ namespace UnityEngine.InputSystem
 
         internal int m_PressFrame = -1;
 
-        public string path { get; }
+        internal string path { get; }
         public bool isPressed { get; internal set; }
         public bool wasPressedThisFrame => m_PressFrame == Time.frameCount;
     }
@@ -81,9 +81,7 @@ namespace UnityEngine.InputSystem
 
         public event Action<CallbackContext> started;
         public event Action<CallbackContext> performed;
-        public event Action<CallbackContext> canceled;
 
-        public void AddBinding(string path) => m_Bindings.Add(path);
         public CompositeSyntax AddCompositeBinding(string composite) => new CompositeSyntax { m_Action = this };
 
         public void Enable()
@@ -124,12 +122,9 @@ namespace UnityEngine.InputSystem
         {
             if (!m_Bindings.Contains(control.path) && !m_Parts.Exists(p => p.path == control.path)) return;
             var ctx = new CallbackContext();
-            if (pressed)
-            {
-                started?.Invoke(ctx);
-                performed?.Invoke(ctx);
-            }
-            else canceled?.Invoke(ctx);
+            if (!pressed) return;
+            started?.Invoke(ctx);
+            performed?.Invoke(ctx);
         }
     }
 

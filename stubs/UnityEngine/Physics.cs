@@ -93,8 +93,7 @@ namespace UnityEngine
     public struct RaycastHit
     {
         public Vector3 point { get; internal set; }
-        public float distance { get; internal set; }
-        public Collider collider { get; internal set; }
+        internal float distance { get; set; }
     }
 
     public static class Physics
@@ -142,7 +141,7 @@ namespace UnityEngine
                 }
                 if (miss || (found && tMin >= hitInfo.distance)) continue;
                 found = true;
-                hitInfo = new RaycastHit { point = origin + dir * tMin, distance = tMin, collider = c };
+                hitInfo = new RaycastHit { point = origin + dir * tMin, distance = tMin };
             }
             return found;
         }
