@@ -5,11 +5,11 @@ using System.Collections.Generic;
 namespace UnityEngine
 {
     public enum TextureFormat { RGBA32 = 4 }
-    public enum FilterMode { Point, Bilinear, Trilinear }
-    public enum TextureWrapMode { Repeat, Clamp }
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
-    public enum TextAlignment { Left, Center, Right }
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
+    public enum FilterMode { Point, Bilinear }
+    public enum TextureWrapMode { Repeat }
+    public enum TextAnchor { MiddleCenter }
+    public enum TextAlignment { Center }
+    public enum RenderMode { ScreenSpaceOverlay }
 
     public class Texture : Object
     {
@@ -58,9 +58,8 @@ namespace UnityEngine
         private readonly Dictionary<string, Vector2> m_Vectors = new Dictionary<string, Vector2>();
         private readonly Dictionary<string, float> m_Floats = new Dictionary<string, float>();
 
-        public Material(Shader shader) { this.shader = shader; }
+        public Material(Shader shader) { }
 
-        public Shader shader { get; }
         public void SetVector(string name, Vector2 value) => m_Vectors[name] = value;
         public void SetFloat(string name, float value) => m_Floats[name] = value;
     }
