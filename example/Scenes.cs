@@ -217,6 +217,11 @@ public static class Scenes
         box.size = new Vector3(1f, 3f, 6f);
         UnityPlayer.Set(checkpoint.AddComponent<Checkpoint>(), "checkpointId", "cp1");
 
+        // The level's floor, on the Default layer: its top lies at the bodies' feet (the player's capsule reaches 1 m below its centre).
+        var floor = new GameObject("Floor");
+        floor.transform.position = new Vector3(0f, -1.5f, 0f);
+        floor.AddComponent<BoxCollider>().size = new Vector3(200f, 1f, 20f);
+
         BuildWaveZone(player.transform);
         BuildMainUI(player.GetComponent<PlayerBody>());
 

@@ -37,7 +37,8 @@ public class JobTests
     public void Dodge_MannequinLegKicksAroundThePlayerAndDashes()
     {
         Play.Launch();
-        EnemyAI enemy = Play.Enemy("Brawler", 1f);
+        Play.Do("hold w 0.5"); // walking straight up keeps facing right
+        EnemyAI enemy = Play.Enemy("Brawler", 1f, Play.PlayerPos.z);
         Play.Do("press shift", "wait 0.3");
         Assert.Equal(22f, Play.Hp(enemy));
         Assert.InRange(Play.PlayerPos.x, 1.5f, 3f);
@@ -218,7 +219,8 @@ public class JobTests
         Assert.Equal("MainScene", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
         Assert.Equal("cat", Play.Body.playerSpecies);
         Assert.Equal(2, G.gameState.Lives);
-        Assert.Equal("MannequinArm", G.gameState.InheritedArm.moduleName);
+        Assert.Equal("MannequinArm", Play.Body.equippedArm.moduleName);
+        Assert.Equal("MannequinLeg", Play.Body.equippedLeg.moduleName);
         Assert.Equal(1f, Play.Body.GetCompatibility(Play.Module("MannequinArm")));
     }
 
@@ -240,8 +242,15 @@ public class JobTests
         Assert.Equal(1f, Time.timeScale);
         Assert.Contains("\"MusicVolume\":0.3", File.ReadAllText(Path.Combine(Play.DataDir, "PlayerPrefs.json")));
 
+        Play.Do("press esc", "click SettingsButton", "slider MusicVolume 0.9", "slider SFXVolume 0.5", "click ResumeButton");
+        Assert.Contains("\"MusicVolume\":0.9", File.ReadAllText(Path.Combine(Play.DataDir, "PlayerPrefs.json")));
+        AudioSource[] sources = AudioManager.Instance.GetComponentsInChildren<AudioSource>();
+        Play.PlayerHealth.TakeDamage(1f, Vector3.zero, DamageType.ENEMY);
+        Assert.Equal(0.5f, sources.Single(s => UnityPlayer.LastOneShot(s) != null).volume);
+
         Play.Do("press esc", "click ExitButton");
         Assert.Equal("MainMenu", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        Assert.Equal(0.9f, sources[0].volume);
     }
 
     [Fact]
@@ -305,6 +314,10 @@ public class JobTests
         Assert.NotNull(overlay.texture);
         Assert.NotNull(overlay.material);
         Assert.Equal("mannequin_body", Play.Body.transform.Find("Body").GetComponent<SpriteRenderer>().sprite.name);
+        G.gameState.StartNewRun("cat");
+        UnityEngine.SceneManagement.SceneManager.LoadScene("MainScene");
+        Play.Do("wait 0.1");
+        Assert.Equal("cat_body", Play.Body.transform.Find("Body").GetComponent<SpriteRenderer>().sprite.name);
 
         Play.Do("hold d 0.45", "press f");
         GameObject arm = Play.Body.transform.Find("ArmSlot/ArmVisual").gameObject;

@@ -146,7 +146,7 @@ public class EnemyRuleTests
     {
         Play.Launch();
         Play.Body.EquipModule(Play.Module("OctopusArm")); // its behaviour holds the stun multiplier
-        EnemyAI arm = Play.Enemy("Brawler", 3f), octopus = Play.Enemy("Brawler", 4f), leg = Play.Enemy("Brawler", 5f);
+        EnemyAI arm = Play.Enemy("Brawler", 3f), octopus = Play.Enemy("Brawler", 4f), leg = Play.Enemy("Brawler", 15f); // out of sight: gets up with no target
         Play.Do("wait 0.1");
         arm.GetComponent<Health>().TakeDamage(1f, Vector3.right, DamageType.ARM);
         octopus.GetComponent<Health>().TakeDamage(1f, Vector3.right, DamageType.OCTOPUS);
@@ -163,6 +163,15 @@ public class EnemyRuleTests
         Play.Do("wait 1.4");
         Assert.True(leg.CanDealDamage);
         Assert.Equal(RigidbodyConstraints.FreezeRotation, leg.GetComponent<Rigidbody>().constraints);
+    }
+
+    [Fact]
+    public void Bird_DivesFromTheFloorOntoThePlayer()
+    {
+        Play.Launch();
+        Play.Enemy("Bird", 4f);
+        Play.Do("wait 3");
+        Assert.True(Play.PlayerHealth.CurrentHealth < 100f);
     }
 
     [Fact]

@@ -12,6 +12,8 @@ public class AudioManager : MonoBehaviour
     [SerializeField] int poolSize = 10;
     private AudioSource[] pool;
     private int poolIndex;
+    private float musicVolume = 1f;
+    private float sfxVolume = 1f;
 
     private void Awake()
     {
@@ -92,7 +94,7 @@ public class AudioManager : MonoBehaviour
 
         src.spatialBlend = s.spatialBlend;
 
-        src.volume = s.volume * volume;
+        src.volume = s.volume * volume * Instance.sfxVolume;
 
         src.pitch = s.randomPitch? Random.Range(s.pitchMin, s.pitchMax) : 1f;
 
@@ -110,12 +112,18 @@ public class AudioManager : MonoBehaviour
 
         Instance.musicSource.clip = clip;
         Instance.musicSource.loop = true;
-        Instance.musicSource.volume = s.volume;
+        Instance.musicSource.volume = s.volume * Instance.musicVolume;
         Instance.musicSource.Play();
     }
 
     public void SetMusicVolume(float value)
     {
+        musicVolume = value;
         if (musicSource != null) musicSource.volume = value;
+    }
+
+    public void SetSFXVolume(float value)
+    {
+        sfxVolume = value;
     }
 }

@@ -102,7 +102,7 @@ public class PlayerController : MonoBehaviour
 
             if (dir.x > 0)
                 lastMoveDir.x = 1;
-            else
+            else if (dir.x < 0)
                 lastMoveDir.x = -1;
 
             // Бонус скорости от ноги с pasive_speed_bonus

@@ -106,6 +106,7 @@ public class SaveSystem : MonoBehaviour
         if (body != null)
         {
             if (!string.IsNullOrEmpty(data.selectedSpecies)) body.playerSpecies = data.selectedSpecies;
+            body.GetComponentInChildren<PlayerVisual>()?.ApplyBodySprite(body.playerSpecies);
             body.EquipModule(FindModule(data.equippedArmName));
             body.EquipModule(FindModule(data.equippedLegName));
 

@@ -378,6 +378,7 @@ public class PauseMenu : MonoBehaviour
         if (panel != null) panel.SetActive(false);
         if (settingsPanel != null) settingsPanel.SetActive(false);
         Time.timeScale = 1f;
+        SaveVolumeFromSliders();
     }
 
     public void OnOpenSettings()
@@ -404,6 +405,8 @@ public class PauseMenu : MonoBehaviour
 
     public void OnSFXVolumeChanged(float value)
     {
+        if (AudioManager.Instance != null)
+            AudioManager.Instance.SetSFXVolume(value);
     }
 
     public void OnExitToMainMenu()
@@ -426,7 +429,10 @@ public class PauseMenu : MonoBehaviour
         if (musicVolumeSlider != null) musicVolumeSlider.value = music;
         if (sfxVolumeSlider != null) sfxVolumeSlider.value = sfx;
         if (AudioManager.Instance != null)
+        {
             AudioManager.Instance.SetMusicVolume(music);
+            AudioManager.Instance.SetSFXVolume(sfx);
+        }
     }
 
     private void SaveVolumeFromSliders()

@@ -63,6 +63,8 @@ public class PlayerBody : MonoBehaviour
       {
         playerSpecies = G.gameState.SelectedSpecies;
       }
+      EquipModule(G.gameState.InheritedArm);
+      EquipModule(G.gameState.InheritedLeg);
       if (equippedArm == null)
       {
         EquipRandom(startingArmPool, ModuleSlot.Arm);
@@ -73,6 +75,7 @@ public class PlayerBody : MonoBehaviour
       }
       SyncVisuals();
     }
+    GetComponentInChildren<PlayerVisual>()?.ApplyBodySprite(playerSpecies);
   }
 
   private void ApplyEndRunStateFromGameState()

@@ -387,6 +387,8 @@ public class EnemyAI : MonoBehaviour
     }
     private void ChaseTarget()
     {
+        if (target == null) return;
+
         float zOffset = EnemyCoordinator.Instance.GetVerticalOffsetFor(this);
         Vector3 idlePoint = target.position + new Vector3(
                 transform.position.x < target.position.x ? -data.idleDistance : data.idleDistance,
