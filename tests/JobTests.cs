@@ -314,8 +314,7 @@ public class JobTests
         Assert.NotNull(overlay.texture);
         Assert.NotNull(overlay.material);
         Assert.Equal("mannequin_body", Play.Body.transform.Find("Body").GetComponent<SpriteRenderer>().sprite.name);
-        G.gameState.StartNewRun("cat");
-        UnityEngine.SceneManagement.SceneManager.LoadScene("MainScene");
+        BodyRuleTests.NewRun("cat");
         Play.Do("wait 0.1");
         Assert.Equal("cat_body", Play.Body.transform.Find("Body").GetComponent<SpriteRenderer>().sprite.name);
 

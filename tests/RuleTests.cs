@@ -197,7 +197,7 @@ public class EnemyRuleTests
 public class BodyRuleTests
 {
     /// <summary>MainScene loaded again with the given species chosen, stopping before its Start.</summary>
-    private static void NewRun(string species)
+    internal static void NewRun(string species)
     {
         Play.Launch();
         G.gameState.StartNewRun(species);

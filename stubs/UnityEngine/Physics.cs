@@ -5,7 +5,7 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum ForceMode { Force, Impulse, VelocityChange }
+    public enum ForceMode { Force, Impulse }
     public enum RigidbodyInterpolation { None, Interpolate }
     public enum CollisionDetectionMode { Continuous }
     public enum QueryTriggerInteraction { UseGlobal, Ignore }
@@ -38,7 +38,7 @@ namespace UnityEngine
         public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
         {
             if (isKinematic) return;
-            linearVelocity += mode == ForceMode.Impulse || mode == ForceMode.VelocityChange ? force : force * Time.fixedDeltaTime;
+            linearVelocity += mode == ForceMode.Impulse ? force : force * Time.fixedDeltaTime;
         }
 
         internal void Step(float dt)
