@@ -306,8 +306,8 @@ public static class Scenes
     private static T Ui<T>(GameObject parent, string name) where T : Component
     {
         GameObject go = Child(parent, name);
-        go.AddComponent<RectTransform>();
-        return go.AddComponent<T>();
+        RectTransform rt = go.AddComponent<RectTransform>();
+        return rt as T ?? go.AddComponent<T>();
     }
 
     private static Text Label(GameObject parent, string name, string text)

@@ -39,10 +39,18 @@ public class JobTests
         Play.Launch();
         Play.Do("hold w 0.5"); // walking straight up keeps facing right
         EnemyAI enemy = Play.Enemy("Brawler", 1f, Play.PlayerPos.z);
+        AudioSource[] sources = AudioManager.Instance.GetComponentsInChildren<AudioSource>();
         Play.Do("press shift", "wait 0.3");
         Assert.Equal(22f, Play.Hp(enemy));
         Assert.InRange(Play.PlayerPos.x, 1.5f, 3f);
-        Assert.True(Play.Body.GetComponent<Animator>().GetBool("Slide"));
+        Animator animator = Play.Body.GetComponent<Animator>();
+        Assert.True(animator.GetBool("Slide"));
+        Assert.Single(sources, s => UnityPlayer.LastOneShot(s)?.name == "FOOTSTEP_0"); // the leg slides once a dodge
+
+        Play.Body.GetComponent<PlayerVisual>().enabled = false;
+        animator.ResetTrigger("Slide");
+        Play.Do("wait 1", "press shift");
+        Assert.False(animator.GetBool("Slide"));
     }
 
     [Fact]
@@ -68,6 +76,14 @@ public class JobTests
     public void EnemyAI_FindsThePlayerAndAttacks()
     {
         Play.Launch();
+        Play.Enemy("Brawler", 5f);
+        Play.Do("wait 4");
+        Assert.True(Play.PlayerHealth.CurrentHealth <= 90f);
+
+        // a scene without a coordinator: the enemy still chases and attacks
+        Play.Launch();
+        Object.Destroy(EnemyCoordinator.Instance.gameObject);
+        EnemyCoordinator.Instance = null;
         Play.Enemy("Brawler", 5f);
         Play.Do("wait 4");
         Assert.True(Play.PlayerHealth.CurrentHealth <= 90f);

@@ -94,6 +94,13 @@ public class CombatRuleTests
         Play.Do("press shift", "wait 0.5");
         Assert.Equal(33f, Play.Hp(enemy));
         Assert.Equal(30f, Play.PlayerPos.x, 3);
+
+        // a second dash that starts while one runs still hands the body back to physics
+        UnityPlayer.Set(PlayerController.Instance, "dodgeCooldown", 0.1f);
+        Play.Do("press a", "press shift", "wait 0.1", "press shift", "wait 0.5");
+        float dashedTo = Play.PlayerPos.x;
+        Play.Do("hold d 0.5");
+        Assert.InRange(Play.PlayerPos.x - dashedTo, 3.2f, 3.4f);
     }
 
     [Fact]
@@ -169,9 +176,12 @@ public class EnemyRuleTests
     public void Bird_DivesFromTheFloorOntoThePlayer()
     {
         Play.Launch();
-        Play.Enemy("Bird", 4f);
+        EnemyAI bird = Play.Enemy("Bird", 4f);
+        float strikeY = float.NaN;
+        Play.PlayerHealth.OnDamaged += _ => strikeY = bird.transform.position.y;
         Play.Do("wait 3");
         Assert.True(Play.PlayerHealth.CurrentHealth < 100f);
+        Assert.True(strikeY < 1f, $"struck from y = {strikeY}"); // the floor is at -1, the peak at 2
     }
 
     [Fact]

@@ -117,6 +117,7 @@ namespace UnityEngine
 
         public Component AddComponent(Type type)
         {
+            if (type == typeof(RectTransform) && m_Transform is RectTransform) return null; // one transform an object
             if ((typeof(UI.Graphic).IsAssignableFrom(type) || type == typeof(Canvas) || type == typeof(RectTransform))
                 && !(m_Transform is RectTransform))
                 Engine.MakeRectTransform(this);

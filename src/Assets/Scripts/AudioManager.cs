@@ -119,7 +119,7 @@ public class AudioManager : MonoBehaviour
     public void SetMusicVolume(float value)
     {
         musicVolume = value;
-        if (musicSource != null) musicSource.volume = value;
+        if (musicSource != null) musicSource.volume = SO.sounds[(int)SoundType.MUSIC].volume * value;
     }
 
     public void SetSFXVolume(float value)

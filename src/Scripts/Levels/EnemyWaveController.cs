@@ -142,6 +142,10 @@ public class EnemyWaveController : MonoBehaviour
         if (_currentWaveIndex >= waveConfig.waves.Length)
         {
             _wavesCompleted = true;
+            if (SideScrollCamera.Instance != null)
+                SideScrollCamera.Instance.SetDeadZone(false);
+            if (PlayerController.Instance != null)
+                PlayerController.Instance.ClearZoneLimits();
             OnAllWavesCompleted?.Invoke();
 
             return;

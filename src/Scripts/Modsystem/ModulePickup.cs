@@ -142,7 +142,7 @@ public class ModulePickup : MonoBehaviour
         {
             PickupToInventory();
         }
-        if (playerInRange && Mouse.current != null && Mouse.current.rightButton.wasPressedThisFrame)
+        else if (playerInRange && Mouse.current != null && Mouse.current.rightButton.wasPressedThisFrame)
         {
             PickupAndEquip();
         }

@@ -62,9 +62,12 @@ public class PlayerVisual : MonoBehaviour
             ApplyBodySprite("mannequin");
         }
 
-        // Подписка на уворот (кнопка Sprint).
+        // Подписка на уворот (кнопка Sprint); OnEnable мог уже подписаться.
         if (PlayerController.Instance != null)
+        {
+            PlayerController.Instance.OnDodge -= OnDodge;
             PlayerController.Instance.OnDodge += OnDodge;
+        }
     }
 
     private void OnEnable()

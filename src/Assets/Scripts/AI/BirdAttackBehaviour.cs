@@ -121,11 +121,9 @@ public class BirdAttackBehaviour : EnemyAttackBehaviour
 
     private bool TickDive()
     {
-        Vector3 horizPos = new Vector3(landTarget.x, transform.position.y, landTarget.z);
-        Vector3 dir = horizPos - transform.position;
-        dir.y = 0f;
+        Vector3 dir = landTarget - transform.position;
 
-        // На случай вырождения (цель почти под птицей) — направление наружу,
+        // На случай вырождения (птица уже в точке удара) — направление наружу,
         // иначе velocity станет нулевой и атака зависнет.
         if (dir.sqrMagnitude < 0.0001f)
         {
@@ -135,7 +133,7 @@ public class BirdAttackBehaviour : EnemyAttackBehaviour
         }
 
         Vector3 dirNorm = dir.normalized;
-        Rb.linearVelocity = new Vector3(dirNorm.x * diveSpeed, Rb.linearVelocity.y, dirNorm.z * diveSpeed);
+        Rb.linearVelocity = dirNorm * diveSpeed;
         RotateTowards(dirNorm);
 
         if (dir.magnitude <= diveHitRadius)

@@ -14,6 +14,7 @@ public class HitFlash : MonoBehaviour
     private Renderer[] renderers;
     private MaterialPropertyBlock mpb;
     private Coroutine flashCoroutine;
+    private float lastHealth;
 
     private static readonly int BaseColorID = Shader.PropertyToID("_BaseColor");
     private static readonly int ColorID = Shader.PropertyToID("_Color");
@@ -21,6 +22,7 @@ public class HitFlash : MonoBehaviour
     private void Awake()
     {
         health = GetComponent<Health>();
+        lastHealth = health.MaxHealth;
         mpb = new MaterialPropertyBlock();
 
         RefreshRenderers();
@@ -66,7 +68,10 @@ public class HitFlash : MonoBehaviour
     private void OnHealthChanged(float current, float max)
     {
         if (flashCoroutine != null) StopCoroutine(flashCoroutine);
-        flashCoroutine = StartCoroutine(DoFlash());
+        // Красная вспышка только при потере HP; лечение и воскрешение снимают цвет
+        if (current < lastHealth) flashCoroutine = StartCoroutine(DoFlash());
+        else ClearColor();
+        lastHealth = current;
     }
 
     private void OnDeath()

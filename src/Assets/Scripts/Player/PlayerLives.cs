@@ -67,7 +67,7 @@ public class PlayerLives : MonoBehaviour
         health.RestoreToFull();
 
         // 5. Проигрываем death клип в обратном порядке (revive)
-        bool reviveDone = false;
+        bool reviveDone = playerVisual == null;
         playerVisual?.TriggerRevive(() => reviveDone = true);
         yield return new WaitUntil(() => reviveDone);
 

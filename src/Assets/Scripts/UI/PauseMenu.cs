@@ -181,9 +181,7 @@ public class PauseMenu : MonoBehaviour
             if (splitLayout)
                 slotParent = module.slot == ModuleSlot.Arm ? inventoryArmContainer : inventoryLegContainer;
             else
-                slotParent = (module.slot == ModuleSlot.Arm
-                    ? inventoryArmContainer ?? inventoryContainer
-                    : inventoryLegContainer ?? inventoryContainer);
+                slotParent = module.slot == ModuleSlot.Arm ? armTarget : legTarget;
 
             if (slotParent == null) continue;
             CreateInventorySlotItem(module, slotParent);

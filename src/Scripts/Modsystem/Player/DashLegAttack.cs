@@ -12,6 +12,7 @@ public class DashLegAttack : PlayerAttackBehaviour
     private readonly HashSet<Collider> _hitDuringDash = new HashSet<Collider>();
 
     private Coroutine _dashCoroutine;
+    private bool _prevKinematic;
 
     public override void ExecuteAttack(int comboStep, bool rejected)
     {
@@ -50,6 +51,7 @@ public class DashLegAttack : PlayerAttackBehaviour
         if (_dashCoroutine != null)
         {
             StopCoroutine(_dashCoroutine);
+            Rb.isKinematic = _prevKinematic;
         }
 
         _dashCoroutine = StartCoroutine(DoDash(start, clampedTarget, duration));
@@ -123,7 +125,7 @@ public class DashLegAttack : PlayerAttackBehaviour
         // Запоминаем вертикальную скорость, чтобы восстановить её после рывка
         float initialYVel = Rb.linearVelocity.y;
         // Переключаем Rigidbody в кинематический режим на время дэша
-        bool prevKinematic = Rb.isKinematic;
+        _prevKinematic = Rb.isKinematic;
         Rb.isKinematic = true;
 
         // Очистим набор попаданий на старте
@@ -192,7 +194,7 @@ public class DashLegAttack : PlayerAttackBehaviour
         Rb.MovePosition(target);
 
         // Возвращаем тип Rigidbody в исходное состояние
-        Rb.isKinematic = prevKinematic;
+        Rb.isKinematic = _prevKinematic;
 
         // Сброс горизонтальной скорости; вертикальную выставляем как в начале рывка
         Rb.linearVelocity = new Vector3(0f, initialYVel, 0f);

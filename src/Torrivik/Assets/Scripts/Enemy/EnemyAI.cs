@@ -180,7 +180,7 @@ public class EnemyAI : MonoBehaviour
             return;
         }
 
-        EnemyCoordinator.Instance.RegisterAttacker(this);
+        EnemyCoordinator.Instance?.RegisterAttacker(this);
         Vector3 idlePoint = GetIdlePoint(target);
 
         float idleDist = Vector3.Distance(transform.position, idlePoint);
@@ -195,7 +195,7 @@ public class EnemyAI : MonoBehaviour
             target = null;
             state = State.Idle;
         }
-        else if (idleDist < data.idleDistance * 1.2f && EnemyCoordinator.Instance.CanStartAttack() && EnemyCoordinator.Instance.TryBecomeAttacker(this))
+        else if (idleDist < data.idleDistance * 1.2f && (EnemyCoordinator.Instance == null || EnemyCoordinator.Instance.CanStartAttack() && EnemyCoordinator.Instance.TryBecomeAttacker(this)))
         {
             state = State.Attack;
         }
@@ -217,7 +217,7 @@ public class EnemyAI : MonoBehaviour
                     attackBehaviour.OnInterrupt();
                 }
 
-                EnemyCoordinator.Instance.ReleaseAttack(this);
+                EnemyCoordinator.Instance?.ReleaseAttack(this);
             }
             GameLogger.Enemy($"{gameObject.name}: {prevState} → {state}");
             OnStateChanged(state);
@@ -389,7 +389,7 @@ public class EnemyAI : MonoBehaviour
     {
         if (target == null) return;
 
-        float zOffset = EnemyCoordinator.Instance.GetVerticalOffsetFor(this);
+        float zOffset = EnemyCoordinator.Instance != null ? EnemyCoordinator.Instance.GetVerticalOffsetFor(this) : 0f;
         Vector3 idlePoint = target.position + new Vector3(
                 transform.position.x < target.position.x ? -data.idleDistance : data.idleDistance,
                 0,
@@ -416,8 +416,8 @@ public class EnemyAI : MonoBehaviour
         if (finished)
         {
             GameLogger.Enemy($"{gameObject.name}: AttackBehaviour done (FixedUpdate#{Time.frameCount}), returning to Chase");
-            EnemyCoordinator.Instance.NotifyAttackStarted();
-            EnemyCoordinator.Instance.ReleaseAttack(this);
+            EnemyCoordinator.Instance?.NotifyAttackStarted();
+            EnemyCoordinator.Instance?.ReleaseAttack(this);
             state = State.Chase;
             GameLogger.Enemy($"{gameObject.name}: State changed to Chase in FixedUpdate, waiting for Update()");
         }
@@ -437,7 +437,7 @@ public class EnemyAI : MonoBehaviour
         stunTimer = duration;
         state = State.Stunned;
         SetLinearVelocitySafe(Vector3.zero);
-        EnemyCoordinator.Instance.ReleaseAttack(this);
+        EnemyCoordinator.Instance?.ReleaseAttack(this);
 
         if (attackBehaviour != null)
         {
@@ -475,7 +475,7 @@ public class EnemyAI : MonoBehaviour
             rb.constraints = RigidbodyConstraints.FreezeRotation | RigidbodyConstraints.FreezePositionY;
         }
 
-        EnemyCoordinator.Instance.ReleaseAttack(this);
+        EnemyCoordinator.Instance?.ReleaseAttack(this);
 
         if (attackBehaviour != null)
         {
@@ -501,8 +501,8 @@ public class EnemyAI : MonoBehaviour
 
 
 
-        EnemyCoordinator.Instance.ReleaseAttack(this);
-        EnemyCoordinator.Instance.ReleaseSlot(this);
+        EnemyCoordinator.Instance?.ReleaseAttack(this);
+        EnemyCoordinator.Instance?.ReleaseSlot(this);
 
         Destroy(gameObject, 7f);
     }
@@ -726,7 +726,7 @@ public class EnemyAI : MonoBehaviour
         }
         Physics.SyncTransforms();
         halfHeight = col.bounds.extents.y;
-        localCenterY = col.bounds.center.y - transform.position.y;
+        localCenterY = (col.bounds.center.y - transform.position.y) / transform.lossyScale.y;
     }
     private void SetLinearVelocitySafe(Vector3 v)
     {
