@@ -101,6 +101,12 @@ public class CombatRuleTests
         float dashedTo = Play.PlayerPos.x;
         Play.Do("hold d 0.5");
         Assert.InRange(Play.PlayerPos.x - dashedTo, 3.2f, 3.4f);
+
+        // so does a dash cut short by amputating the leg from the pause menu
+        Play.Do("press shift", "press esc", "click AmputateLegButton", "press esc", "wait 0.3");
+        dashedTo = Play.PlayerPos.x;
+        Play.Do("hold a 0.5");
+        Assert.InRange(dashedTo - Play.PlayerPos.x, 2.9f, 3.1f);
     }
 
     [Fact]

@@ -59,6 +59,12 @@ public class DashLegAttack : PlayerAttackBehaviour
         GameLogger.Combat($"[DashLeg] Start dash from {start} to {clampedTarget} over {duration:F2}s");
     }
 
+    private void OnDestroy()
+    {
+        // Рывок, оборванный снятием ноги, тоже возвращает Rigidbody прежний режим
+        if (_dashCoroutine != null && Rb != null) Rb.isKinematic = _prevKinematic;
+    }
+
     private void ApplyDamageToHits(Collider[] hits, float damage, Vector3 damageOrigin)
     {
         if (hits == null || hits.Length == 0) return;
