@@ -166,12 +166,12 @@ public class EnemySpawner : MonoBehaviour
             Debug.Log($"Enemy spawned at {ai.transform.position} after {adjustTries} adjustments with {overlaps}");
 
             // 3) Финальная установка Y через активный Terrain + pivot->bottom compensation
-            var terrains = Terrain.activeTerrain;
-            if (terrains != null)
+            var terrain = Terrain.activeTerrain;
+            if (terrain != null)
             {
                 Physics.SyncTransforms(); // убедиться, фиксируем позицию
                 Vector3 horiz = ai.transform.position;
-                float terrainY = terrains.SampleHeight(horiz) + terrains.GetPosition().y;
+                float terrainY = terrain.SampleHeight(horiz) + terrain.GetPosition().y;
 
                 float colliderBottom = 0f;
                 var col = ai.GetComponent<Collider>();

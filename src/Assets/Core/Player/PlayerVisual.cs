@@ -45,13 +45,13 @@ public class PlayerVisual : MonoBehaviour
 
         // Диагностика путей слотов: при отсутствии armSlot/legSlot
         // SwapVisual не создаёт визуал модуля.
-        string _scene = UnityEngine.SceneManagement.SceneManager.GetActiveScene().name;
-        string _armPath = armSlot != null ? GetHierarchyPath(armSlot) : "NULL";
-        string _legPath = legSlot != null ? GetHierarchyPath(legSlot) : "NULL";
+        string scene = UnityEngine.SceneManagement.SceneManager.GetActiveScene().name;
+        string armPath = armSlot != null ? GetHierarchyPath(armSlot) : "NULL";
+        string legPath = legSlot != null ? GetHierarchyPath(legSlot) : "NULL";
         GameLogger.Module(
-            $"[PlayerVisual] Awake scene={_scene} go={gameObject.name} " +
+            $"[PlayerVisual] Awake scene={scene} go={gameObject.name} " +
             $"playerBody={(playerBody != null ? playerBody.gameObject.name : "NULL")} " +
-            $"armSlot={_armPath} legSlot={_legPath}"
+            $"armSlot={armPath} legSlot={legPath}"
         );
     }
 
@@ -72,20 +72,20 @@ public class PlayerVisual : MonoBehaviour
 
     private void OnEnable()
     {
-        string _scene = UnityEngine.SceneManagement.SceneManager.GetActiveScene().name;
+        string scene = UnityEngine.SceneManagement.SceneManager.GetActiveScene().name;
         if (playerBody != null)
         {
             playerBody.OnArmChanged += OnArmChanged;
             playerBody.OnLegChanged += OnLegChanged;
             GameLogger.Module(
-                $"[PlayerVisual] OnEnable scene={_scene} go={gameObject.name} " +
+                $"[PlayerVisual] OnEnable scene={scene} go={gameObject.name} " +
                 $"— подписка OnArmChanged/OnLegChanged на PlayerBody={playerBody.gameObject.name}"
             );
         }
         else
         {
             GameLogger.Module(
-                $"[PlayerVisual] OnEnable scene={_scene} go={gameObject.name} " +
+                $"[PlayerVisual] OnEnable scene={scene} go={gameObject.name} " +
                 $"— WARN: PlayerBody == null, события модулей не подписаны!"
             );
         }
@@ -96,9 +96,9 @@ public class PlayerVisual : MonoBehaviour
 
     private void OnDisable()
     {
-        string _scene = UnityEngine.SceneManagement.SceneManager.GetActiveScene().name;
+        string scene = UnityEngine.SceneManagement.SceneManager.GetActiveScene().name;
         GameLogger.Module(
-            $"[PlayerVisual] OnDisable scene={_scene} go={gameObject.name}"
+            $"[PlayerVisual] OnDisable scene={scene} go={gameObject.name}"
         );
         if (playerBody != null)
         {

@@ -34,7 +34,7 @@ public class PlayerController : MonoBehaviour
     private float zoneMinX = float.NegativeInfinity;
     private float zoneMaxX = float.PositiveInfinity;
     private bool zoneLimitsActive;
-    private bool IsWalking;
+    private bool isWalking;
 
     public float DodgeDuration => dodgeDuration;
     public bool ZoneLimitsActive => zoneLimitsActive;
@@ -98,7 +98,7 @@ public class PlayerController : MonoBehaviour
 
         if (dir.sqrMagnitude > 0.01f)
         {
-            IsWalking = true;
+            isWalking = true;
 
             if (dir.x > 0)
                 lastMoveDir.x = 1;
@@ -131,7 +131,7 @@ public class PlayerController : MonoBehaviour
         }
         else
         {
-            IsWalking = false;
+            isWalking = false;
 
             if (!rb.isKinematic)
                 rb.linearVelocity = new Vector3(0f, rb.linearVelocity.y, 0f);
@@ -245,6 +245,6 @@ public class PlayerController : MonoBehaviour
 
     public bool IsRunning()
     {
-        return IsWalking;
+        return isWalking;
     }
 }

@@ -143,8 +143,8 @@ public class PauseMenu : MonoBehaviour
         // Инвентарь
         string armName = inventoryArmContainer != null ? inventoryArmContainer.name : "NULL";
         string legName = inventoryLegContainer != null ? inventoryLegContainer.name : "NULL";
-        string legName2 = inventoryContainer != null ? inventoryContainer.name : "NULL";
-        GameLogger.Module($"[PauseMenu] RefreshUI: arm={armName}, leg={legName}, legacy={legName2}, prefab={(inventoryItemPrefab != null ? inventoryItemPrefab.name : "NULL")}, inventory={(inventory != null ? "OK" : "NULL")}, modules={(inventory != null ? inventory.Modules.Count : -1)}");
+        string legacyName = inventoryContainer != null ? inventoryContainer.name : "NULL";
+        GameLogger.Module($"[PauseMenu] RefreshUI: arm={armName}, leg={legName}, legacy={legacyName}, prefab={(inventoryItemPrefab != null ? inventoryItemPrefab.name : "NULL")}, inventory={(inventory != null ? "OK" : "NULL")}, modules={(inventory != null ? inventory.Modules.Count : -1)}");
 
         RectTransform armTarget = inventoryArmContainer != null ? inventoryArmContainer : inventoryContainer;
         RectTransform legTarget = inventoryLegContainer != null ? inventoryLegContainer : inventoryContainer;
