@@ -216,8 +216,7 @@ public class EnemySpawner : MonoBehaviour
                 // fallback: если terrain нет, включаем physics через coroutine чтобы избежать рывка
                 if (rb != null)
                 {
-                    var prevInterp = rb.interpolation;
-                    StartCoroutine(EnablePhysicsSafe(rb, prevInterp));
+                    StartCoroutine(EnablePhysicsSafe(rb, rb.interpolation));
                     Debug.Log($"[SPAWN-{dbgId}] before enable physics (no terrain) coroutine started");
                 }
             }

@@ -75,8 +75,7 @@ public class RunEndMenu : MonoBehaviour
         var gain = G.metaProgression?.LastRunGain ?? new System.Collections.Generic.Dictionary<string, int>();
         var data = G.metaProgression?.Data;
 
-        var names = FamiliarityData.AllSpecies;
-        foreach (var species in names)
+        foreach (var species in FamiliarityData.AllSpecies)
         {
             gain.TryGetValue(species, out int newGain);
             int total = data?.Get(species) ?? 0;
@@ -118,19 +117,18 @@ public class RunEndMenu : MonoBehaviour
         if (container == null || moduleButtonPrefab == null)
             return;
 
-        var captured = module;
         var item = Instantiate(moduleButtonPrefab, container);
         var text = item.GetComponentInChildren<Text>();
         if (text != null)
-            text.text = captured.moduleName;
+            text.text = module.moduleName;
 
         // Иконка — ищем Image с именем "Icon"
         var iconTransform = item.transform.Find("Icon");
         if (iconTransform != null)
         {
             var iconImage = iconTransform.GetComponent<Image>();
-            if (iconImage != null && captured.icon != null)
-                iconImage.sprite = captured.icon;
+            if (iconImage != null && module.icon != null)
+                iconImage.sprite = module.icon;
         }
 
         var button = item.GetComponent<Button>();
@@ -140,12 +138,12 @@ public class RunEndMenu : MonoBehaviour
             {
                 if (isArm)
                 {
-                    selectedArm = captured;
+                    selectedArm = module;
                     SetHighlight(armContainer, item, ref highlightedArmBtn);
                 }
                 else
                 {
-                    selectedLeg = captured;
+                    selectedLeg = module;
                     SetHighlight(legContainer, item, ref highlightedLegBtn);
                 }
                 UpdateStatus();

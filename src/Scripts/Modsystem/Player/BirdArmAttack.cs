@@ -31,8 +31,6 @@ public class BirdArmAttack : PlayerAttackBehaviour
 
         // Конфиг-параметры (fallback)
         float dmg = projectileDamage;
-        float spd = projectileSpeed;
-        float range = projectileRange;
 
         if (Body != null && Body.equippedArm != null)
         {
@@ -48,7 +46,7 @@ public class BirdArmAttack : PlayerAttackBehaviour
         dir = new Vector3(dir.x, 0f, 0f).normalized;
         Vector3 pos = Combat.AttackOrigin + dir * spawnOffset;
 
-        SpawnProjectile(pos, dir, spd, range, dmg);
+        SpawnProjectile(pos, dir, projectileSpeed, projectileRange, dmg);
     }
 
     public override void ExecuteDodge(Vector3 dir, bool rejected)

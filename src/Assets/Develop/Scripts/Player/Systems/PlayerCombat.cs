@@ -125,10 +125,7 @@ public class PlayerCombat : MonoBehaviour
     OnAttack?.Invoke(comboStep);
 
     if (PlayerController.Instance != null)
-    {
-      var atkLock = attackLockTime;
-      PlayerController.Instance.BeginAttack(atkLock);
-    }
+      PlayerController.Instance.BeginAttack(attackLockTime);
 
     if (armBehaviour != null)
     {
