@@ -98,6 +98,8 @@ namespace UnityEngine
 
     public static class Physics
     {
+        public const int IgnoreRaycastLayer = 1 << 2;
+
         private static HashSet<(Collider, Collider)> s_Touching = new HashSet<(Collider, Collider)>();
 
         private static IEnumerable<Collider> Colliders() =>

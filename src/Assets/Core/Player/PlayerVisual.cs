@@ -176,9 +176,9 @@ public class PlayerVisual : MonoBehaviour
     // PlayerController.OnDodge fires for the Sprint action.
     private void OnDodge()
     {
-        bodyAnimator?.SetTrigger("Slide");
-        currentArmAnimator?.SetTrigger("Slide");
-        currentLegAnimator?.SetTrigger("Slide");
+        bodyAnimator?.SetTrigger(TRIGGER_DODGE);
+        currentArmAnimator?.SetTrigger(TRIGGER_DODGE);
+        currentLegAnimator?.SetTrigger(TRIGGER_DODGE);
     }
 
     public void TriggerPickup()

@@ -28,7 +28,7 @@ public class PlayerController : MonoBehaviour
     private bool isAttacking;
     private bool isDodging;
     private float dodgeEndTime;
-    private Vector3 lastMoveDir = new Vector3(1f, 0f, 0f);
+    private Vector3 lastMoveDir = Vector3.right;
     private Coroutine _attackLockCoroutine;
 
     private float zoneMinX = float.NegativeInfinity;

@@ -121,7 +121,7 @@ public class DashLegAttack : PlayerAttackBehaviour
             catch { }
         }
         // Фоллбек: все слои, кроме Ignore Raycast
-        return ~(1 << 2);
+        return ~Physics.IgnoreRaycastLayer;
     }
 
     private IEnumerator DoDash(Vector3 start, Vector3 target, float duration)
