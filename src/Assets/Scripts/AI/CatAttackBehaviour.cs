@@ -2,7 +2,7 @@ using UnityEngine;
 
 /// <summary>
 /// Атака кошки: рывок к цели → комбо из нескольких ударов → отскок назад.
-/// Стартует с дистанции (StartsAttackFromDistance = true), so чувствуется
+/// Стартует с дистанции (StartsAttackFromDistance = true), поэтому чувствуется
 /// как рывок, а не подход.
 /// </summary>
 public class CatAttackBehaviour : EnemyAttackBehaviour

@@ -264,13 +264,13 @@ public class PauseMenu : MonoBehaviour
             }
             else
             {
-                float rejection = this.rejection != null
-                    ? (module.slot == ModuleSlot.Arm ? this.rejection.ArmRejection : this.rejection.LegRejection)
+                float rejectionPercent = rejection != null
+                    ? (module.slot == ModuleSlot.Arm ? rejection.ArmRejection : rejection.LegRejection)
                     : 0f;
                 string compatibility = playerBody != null
                     ? $"{playerBody.GetCompatibility(module) * 100f:F0}%"
                     : "?";
-                labelText.text = $"{module.moduleName}\nОтт. {rejection:F0}%  Совм. {compatibility}";
+                labelText.text = $"{module.moduleName}\nОтт. {rejectionPercent:F0}%  Совм. {compatibility}";
             }
         }
     }
